@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace KNmRhecaBD
+{
+    [ComVisible(true)]
+    [Guid("D93B99FB-68FB-4004-879B-92D7B4FEE02B")]
+    public interface IAppServerComBridge
+    {
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg);
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+    }
+
+}
