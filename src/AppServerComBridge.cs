@@ -18,12 +18,12 @@ namespace KNmRhecaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             int ret;
             ret = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (ret == 1)
@@ -255,11 +255,11 @@ namespace KNmRhecaBD
         public AppServerComBridge()
         {
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmRhecaWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IKNmRhecaWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

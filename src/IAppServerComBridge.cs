@@ -7,7 +7,7 @@ namespace KNmRhecaBD
     [Guid("D93B99FB-68FB-4004-879B-92D7B4FEE02B")]
     public interface IAppServerComBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
