@@ -17,7 +17,7 @@ namespace KNmRhecaBD
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in;
         private object g_data_out;
-        private string g_Txterror;
+        private string g_txtError;
         private string g_host;
         private string g_port;
 
@@ -25,10 +25,10 @@ namespace KNmRhecaBD
         {
             Set_Appserver(g_host, g_port);
             int ret;
-            ret = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            ret = ProgramLogin(g_data_in, out g_data_out, out g_txtError);
             if (ret == 1)
             {
-                throw new COMException(g_Txterror);
+                throw new COMException(g_txtError);
             }
         }        
         
@@ -238,9 +238,9 @@ namespace KNmRhecaBD
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException comunication)
+            catch (CommunicationException ex)
             {
-                throw new COMException(comunication.Message);
+                throw new COMException(ex.Message);
             }
             catch (TimeoutException ex)
             {
@@ -333,7 +333,7 @@ namespace KNmRhecaBD
             }
         }
 
-        #region  IDisposable Membs
+        #region  IDisposable Members
 
         /// <summary>
         /// Close the communication channel.
@@ -349,7 +349,7 @@ namespace KNmRhecaBD
             }
         }
 
-        #endregion IDisposable Membs
+        #endregion IDisposable Members
 
         #region "Método Usuarios conectados"
         public DateTime BuscarFechaServidor()
