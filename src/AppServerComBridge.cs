@@ -24,8 +24,7 @@ namespace KNmRhecaBD
         private void InicializaServer()
         {
             Set_Appserver(g_host, g_port);
-            int ret;
-            ret = ProgramLogin(g_data_in, out g_data_out, out g_txtError);
+            int ret = ProgramLogin(g_data_in, out g_data_out, out g_txtError);
             if (ret == 1)
             {
                 throw new COMException(g_txtError);
@@ -83,7 +82,7 @@ namespace KNmRhecaBD
                 Params = "";
             }
             object[] Params_tmp;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 Params_tmp = (object[])Params;
             else
             {
@@ -268,9 +267,8 @@ namespace KNmRhecaBD
             try
             {
                 g_data_in = p_data_in;
-                object[] tmp_data_in = (object[])p_data_in;
                 object[] tmp_data_out;
-                int ret = com.ProgramLogin(tmp_data_in, out tmp_data_out, out p_txtError);
+                int ret = com.ProgramLogin((object[])p_data_in, out tmp_data_out, out p_txtError);
                 p_data_out = tmp_data_out;
                 return ret;
             }
@@ -404,9 +402,8 @@ namespace KNmRhecaBD
         {
             try
             {
-                object[] tmp_pDataIN = (object[])pArrPrograma;
                 object[] tmp_pDataOUT;
-                com.BuscarPathProgramaArreglo(tmp_pDataIN, pStParams, pStTipUsua, pStCodUsua, out tmp_pDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out tmp_pDataOUT);
                 pDataOUT = tmp_pDataOUT;
             }
             catch (FaultException fe)
@@ -431,9 +428,7 @@ namespace KNmRhecaBD
         {
             try
             {
-                object[] tmp_pDataIN = (object[])pDataIN;
-                int ret_val = com.GenerarRMT(tmp_pDataIN);
-                return ret_val;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -457,9 +452,7 @@ namespace KNmRhecaBD
         {
             try
             {
-
-                object[] tmp_pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(tmp_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -482,9 +475,8 @@ namespace KNmRhecaBD
         {
             try
             {
-                object[] tmp_pDataIN = (object[])pDataIN;
                 object[] tmp_pDataOUT;
-                int ret_val = com.EjecutarSQL(tmp_pDataIN, out tmp_pDataOUT, out pStError);
+                int ret_val = com.EjecutarSQL((object[])pDataIN, out tmp_pDataOUT, out pStError);
                 pDataOUT = tmp_pDataOUT;
                 return ret_val;
             }
@@ -495,18 +487,16 @@ namespace KNmRhecaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] tmp_pDataIN = (object[])pDataIN;
                 object[] tmp_pDataOUT;
-                int ret_val = com.EjecutarSQL(tmp_pDataIN, out tmp_pDataOUT, out pStError);
+                int ret_val = com.EjecutarSQL((object[])pDataIN, out tmp_pDataOUT, out pStError);
                 pDataOUT = tmp_pDataOUT;
                 return ret_val;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] tmp_pDataIN = (object[])pDataIN;
                 object[] tmp_pDataOUT;
-                int ret_val = com.EjecutarSQL(tmp_pDataIN, out tmp_pDataOUT, out pStError);
+                int ret_val = com.EjecutarSQL((object[])pDataIN, out tmp_pDataOUT, out pStError);
                 pDataOUT = tmp_pDataOUT;
                 return ret_val;
             }
